@@ -89,7 +89,7 @@ namespace CysaLia.QssEaqsBridge
                     visibleRows = (int)getVisibleRows.Invoke(null, null);
                 }
             }
-            catch (System.Exception)
+            catch (Exception)
             {
             }
 
