@@ -8,8 +8,8 @@ using System.Reflection;
 namespace CysaLia.QssEaqsBridge
 {
     [BepInPlugin(PluginGuid, PluginName, PluginVersion)]
-    [BepInDependency("goldenrevolver.quick_stack_store", BepInDependency.DependencyFlags.HardDependency)]
-    [BepInDependency("randyknapp.mods.equipmentandquickslots", BepInDependency.DependencyFlags.HardDependency)]
+    [BepInDependency(QssGuid, BepInDependency.DependencyFlags.HardDependency)]
+    [BepInDependency(EaqsGuid, BepInDependency.DependencyFlags.HardDependency)]
     public class Plugin : BaseUnityPlugin
     {
         public const string PluginGuid = "cysalia.qss_eaqs_bridge";
