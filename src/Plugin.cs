@@ -155,11 +155,11 @@ namespace CysaLia.QssEaqsBridge
                 return;
             }
 
-            string result = args[2] as string ?? "";
+            string slotName = args[2] as string ?? "";
 
             // A quick-slot cell stays unprotected when the fourth argument is false; armor cells
             // are always protected.
-            if (result.StartsWith("Quick", StringComparison.OrdinalIgnoreCase) && !__3)
+            if (slotName.StartsWith("Quick", StringComparison.OrdinalIgnoreCase) && !__3)
             {
                 return;
             }
